@@ -49,7 +49,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Data
 
         private void DeleteTable()
         {
-            if (Schema.Table(AutomaticRelatedProductsDefaults.RelatedProductItemTable).Column(nameof(RelatedProductItem.ProductNameId)).Exists())
+            if (Schema.Table(AutomaticRelatedProductsDefaults.RelatedProductItemTable).Column(nameof(RelatedProductItem.ProductId)).Exists())
                 Delete.Table(AutomaticRelatedProductsDefaults.RelatedProductItemTable);
         }
 

@@ -5,5 +5,9 @@ public enum EntityGroupEnum
     Blog = 1,
     News = 2,
     Topic = 3,
-    Knowledgebase = 5
+    Knowledgebase = 5,
+    Product = 6,
+    ProductCategory = 7,
+    Manufacturer = 8,
+    Vendor = 9
 }

@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Areas.Admin.Models;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Logger;
 using Nop.Web.Areas.Admin.Models.Catalog;
+using RelatedProductsDefaults = MelveVo.Plugin.Misc.AutomaticRelatedProducts.AutomaticRelatedProductsDefaults;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 {

@@ -1,0 +1,60 @@
+using LicenceServerStandIn;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
+
+/// <summary>The host stand-in with the plug-in, on a database of its own, and the licence stand-in on this machine.</summary>
+public sealed class HostFixture : IDisposable
+{
+    private readonly WebApplication _licenceServer;
+    private readonly string _folder = Directory.CreateTempSubdirectory("arp-tests").FullName;
+
+    public HostFixture()
+    {
+        _licenceServer = LicenceServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        _licenceServer.StartAsync().GetAwaiter().GetResult();
+        Environment.SetEnvironmentVariable("MELVEVO_LICENCE_SERVER", _licenceServer.Urls.First().TrimEnd('/'));
+        Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
+            builder.UseSetting("Host:Database", Path.Combine(_folder, "host.db")));
+        Factory.CreateClient().Dispose();
+    }
+
+    public WebApplicationFactory<Program> Factory { get; }
+
+    public string DatabasePath => Path.Combine(_folder, "host.db");
+
+    /// <summary>A browser session; as the store administrator unless a customer's email is given.</summary>
+    public HttpClient Client(string customer = null)
+    {
+        var client = Factory.CreateClient();
+        if (customer != null)
+            client.DefaultRequestHeaders.Add("X-Customer", customer);
+        return client;
+    }
+
+    /// <summary>Runs code with the host's services, as the host does outside a request.</summary>
+    public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> action)
+    {
+        using var scope = Factory.Services.CreateScope();
+        NopEngine.AmbientScope = scope.ServiceProvider;
+        try { return await action(scope.ServiceProvider); }
+        finally { NopEngine.AmbientScope = null; }
+    }
+
+    public void Dispose()
+    {
+        Factory.Dispose();
+        _licenceServer.StopAsync().GetAwaiter().GetResult();
+    }
+}
+
+[CollectionDefinition("host")]
+public class HostCollection : ICollectionFixture<HostFixture>
+{
+}
