@@ -41,7 +41,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/RelatedProducts/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/RelatedProductsSettings/Configure";
         }
 
         private string[] GetHiddenWidgetZones()
@@ -106,7 +106,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
 
-            var companyNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "MelveVo");
+            var companyNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "ZENDATRA");
             if (companyNode == null)
             {
 
@@ -147,7 +147,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                 Title = await localizationService.GetResourceAsync("Admin.Plugins.Fields"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "RelatedProducts/Configure",
+                Url = "~/Admin/RelatedProductsSettings/Configure",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Configuration",
@@ -161,7 +161,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                 Title = await localizationService.GetResourceAsync("Admin.Replicator.Statistics"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "RelatedProducts/List",
+                Url = "~/Admin/RelatedProductsAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Statistics",
