@@ -28,6 +28,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Logger
                     name = "Services";
                 
                 _logFilePath = EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Logs/MelveVo/Services" + name + ".txt"); 
+                Directory.CreateDirectory(Path.GetDirectoryName(_logFilePath));
             }
             return _logFilePath;
         }

@@ -47,6 +47,25 @@ public sealed class HostFixture : IDisposable
         finally { NopEngine.AmbientScope = null; }
     }
 
+    /// <summary>Sets when the trial started, as the plug-in stores it, and has the plug-in check its licence again.</summary>
+    public Task SetTrialStartAsync(DateTime utc) => InScopeAsync(async services =>
+    {
+        var licence = services.GetRequiredService<TestDataPlugin>();
+        object Call(string method, params object[] args) => typeof(TestDataPlugin)
+            .GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(licence, args);
+        await services.GetRequiredService<Nop.Services.Configuration.ISettingService>()
+            .SetSettingAsync((string)Call("GetTrialSettingKey"), (string)Call("ObfuscateTrialDate", utc));
+        await licence.RefreshRegisterAsync();
+        return true;
+    });
+
+    /// <summary>Saves one of the plug-in's settings for all stores.</summary>
+    public Task SetSettingAsync<T>(string property, T value) => InScopeAsync(async services =>
+    {
+        await services.GetRequiredService<Nop.Services.Configuration.ISettingService>().SetSettingAsync(nameof(RelatedProductsSettings) + "." + property, value);
+        return true;
+    });
+
     public void Dispose()
     {
         Factory.Dispose();
