@@ -66,6 +66,18 @@ public sealed class HostFixture : IDisposable
         return true;
     });
 
+    /// <summary>Replaces every related product item with the given ones (entity group, entity id, product id, display order).</summary>
+    public Task<List<Domain.RelatedProductItem>> ResetItemsAsync(params (Domain.EntityGroupEnum, int, int, int)[] items) => InScopeAsync(async services =>
+    {
+        var service = services.GetRequiredService<Services.IRelatedProductsService>();
+        foreach (var item in await service.GetRelatedProductItemsAsync())
+            await service.DeleteRelatedProductItemAsync(item);
+        var result = items.Select(i => new Domain.RelatedProductItem { EntityGroup = i.Item1, EntityId = i.Item2, ProductId = i.Item3, DisplayOrder = i.Item4 }).ToList();
+        foreach (var item in result)
+            await service.InsertRelatedProductItemAsync(item);
+        return result;
+    });
+
     public void Dispose()
     {
         Factory.Dispose();
