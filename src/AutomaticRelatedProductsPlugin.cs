@@ -83,9 +83,9 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
         public string GetWidgetViewComponentName(string widgetZone)
         {
             if (GetHiddenWidgetZones().Contains(widgetZone))
-                return "AutomaticRelatedProducts";
+                return "AutomaticRelatedProductsAdmin";
             else
-                return "PublicRelatedNews";
+                return "AutomaticRelatedProducts";
         }
 
         public bool HideInWidgetList => false;
