@@ -12,11 +12,9 @@ public class AdminTabTests
 
     public AdminTabTests(HostFixture host) => _host = host;
 
-    private static FormUrlEncodedContent Form(params (string, string)[] fields) => new(fields.Select(f => KeyValuePair.Create(f.Item1, f.Item2)));
-
     private async Task<List<JsonElement>> GridAsync(string action, params (string, string)[] fields)
     {
-        var response = await _host.Client().PostAsync(Admin + action, Form(fields.Append(("start", "0")).Append(("length", "15")).ToArray()));
+        var response = await _host.Client().PostAsync(Admin + action, HostFixture.Form(fields.Append(("start", "0")).Append(("length", "15")).ToArray()));
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("data").EnumerateArray().ToList();
     }
 
@@ -48,7 +46,7 @@ public class AdminTabTests
     {
         await _host.ResetItemsAsync();
         async Task<string> SaveAsync(params string[] productIds) => await (await _host.Client().PostAsync(Admin + "ProductAddPopup",
-            Form(productIds.Select(id => ("SelectedProductIds", id)).Concat(new[] { ("EntityGroupId", "1"), ("EntityId", "1"), ("save", "") }).ToArray())))
+            HostFixture.Form(productIds.Select(id => ("SelectedProductIds", id)).Concat(new[] { ("EntityGroupId", "1"), ("EntityId", "1"), ("save", "") }).ToArray())))
             .Content.ReadAsStringAsync();
 
         Assert.Contains("products-saved", await SaveAsync("1", "2"));

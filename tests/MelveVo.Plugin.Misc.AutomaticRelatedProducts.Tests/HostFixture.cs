@@ -38,6 +38,8 @@ public sealed class HostFixture : IDisposable
         return client;
     }
 
+    public static FormUrlEncodedContent Form(params (string, string)[] fields) => new(fields.Select(f => KeyValuePair.Create(f.Item1, f.Item2)));
+
     /// <summary>Runs code with the host's services, as the host does outside a request.</summary>
     public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> action)
     {

@@ -15,11 +15,9 @@ public class ListTests
 
     public ListTests(HostFixture host) => _host = host;
 
-    private static FormUrlEncodedContent Form(params (string, string)[] fields) => new(fields.Select(f => KeyValuePair.Create(f.Item1, f.Item2)));
-
     private async Task<JsonElement> ListAsync(int entityGroupId, HttpClient client = null)
     {
-        var response = await (client ?? _host.Client()).PostAsync(Admin + "List", Form(("SearchEntityGroupId", entityGroupId.ToString()), ("start", "0"), ("length", "15")));
+        var response = await (client ?? _host.Client()).PostAsync(Admin + "List", HostFixture.Form(("SearchEntityGroupId", entityGroupId.ToString()), ("start", "0"), ("length", "15")));
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
     }
 
@@ -51,13 +49,13 @@ public class ListTests
     {
         var item = (await _host.ResetItemsAsync((EntityGroupEnum.Blog, 1, 1, 0)))[0];
         var client = _host.Client();
-        var response = await client.PostAsync(Admin + "RelatedProductUpdate", Form(("Id", item.Id.ToString()), ("DisplayOrder", "7")));
+        var response = await client.PostAsync(Admin + "RelatedProductUpdate", HostFixture.Form(("Id", item.Id.ToString()), ("DisplayOrder", "7")));
         Assert.True(response.IsSuccessStatusCode);
         Assert.Equal(7, (await ItemsAsync()).Single().DisplayOrder);
         Assert.Contains(CustomerActivityService.Activities, a => a.SystemKeyword == "EditRelatedProductItem" && a.EntityId == item.Id);
         Assert.Contains("The related product item has been updated.", await client.GetStringAsync(Admin + "List"));
 
-        response = await client.PostAsync(Admin + "RelatedProductUpdate", Form(("Id", (item.Id + 100).ToString()), ("DisplayOrder", "9")));
+        response = await client.PostAsync(Admin + "RelatedProductUpdate", HostFixture.Form(("Id", (item.Id + 100).ToString()), ("DisplayOrder", "9")));
         Assert.False(response.IsSuccessStatusCode);
         Assert.Contains(AutomaticRelatedProductsDefaults.AdminMessages.NoItemFound, await response.Content.ReadAsStringAsync());
         Assert.Equal(7, (await ItemsAsync()).Single().DisplayOrder);
@@ -68,9 +66,9 @@ public class ListTests
     {
         var items = await _host.ResetItemsAsync((EntityGroupEnum.Blog, 1, 1, 0), (EntityGroupEnum.Blog, 1, 2, 0));
         var client = _host.Client();
-        await client.PostAsync(Admin + "RelatedProductDelete", Form(("id", (items[1].Id + 100).ToString())));
+        await client.PostAsync(Admin + "RelatedProductDelete", HostFixture.Form(("id", (items[1].Id + 100).ToString())));
         Assert.Equal(2, (await ItemsAsync()).Count);
-        await client.PostAsync(Admin + "RelatedProductDelete", Form(("id", items[0].Id.ToString())));
+        await client.PostAsync(Admin + "RelatedProductDelete", HostFixture.Form(("id", items[0].Id.ToString())));
         Assert.Equal(items[1].Id, (await ItemsAsync()).Single().Id);
     }
 

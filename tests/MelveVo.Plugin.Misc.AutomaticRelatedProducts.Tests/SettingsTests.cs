@@ -14,8 +14,7 @@ public class SettingsTests
     public SettingsTests(HostFixture host) => _host = host;
 
     private async Task<string> SaveAsync(HttpClient client, params (string, string)[] fields) =>
-        await (await client.PostAsync(Configure, new FormUrlEncodedContent(fields.Append(("save", "")).Select(f => KeyValuePair.Create(f.Item1, f.Item2)))))
-            .Content.ReadAsStringAsync();
+        await (await client.PostAsync(Configure, HostFixture.Form(fields.Append(("save", "")).ToArray()))).Content.ReadAsStringAsync();
 
     private Task<RelatedProductsSettings> LoadAsync() =>
         _host.InScopeAsync(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<RelatedProductsSettings>());
