@@ -71,10 +71,10 @@ namespace Nop.Services.Configuration
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
         }
 
-        public async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
+        public Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
         {
             var setting = Find(key, storeId) ?? (loadSharedValueIfNotFound && storeId > 0 ? Find(key, 0) : null);
-            return await Task.FromResult(setting == null ? defaultValue : (T)FromText(setting.Value, typeof(T)));
+            return Task.FromResult(setting == null ? defaultValue : (T)FromText(setting.Value, typeof(T)));
         }
 
         public async Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true)
