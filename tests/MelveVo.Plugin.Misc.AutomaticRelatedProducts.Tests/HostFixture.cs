@@ -29,6 +29,17 @@ public sealed class HostFixture : IDisposable
 
     public string DatabasePath => Path.Combine(_folder, "host.db");
 
+    /// <summary>Whether the plug-in's table exists in the host's SQLite database.</summary>
+    public bool ItemTableExists()
+    {
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={DatabasePath}");
+        connection.Open();
+        var command = connection.CreateCommand();
+        command.CommandText = "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = $name";
+        command.Parameters.AddWithValue("$name", AutomaticRelatedProductsDefaults.RelatedProductItemTable);
+        return (long)command.ExecuteScalar() == 1;
+    }
+
     /// <summary>A browser session; as the store administrator unless a customer's email is given.</summary>
     public HttpClient Client(string customer = null)
     {

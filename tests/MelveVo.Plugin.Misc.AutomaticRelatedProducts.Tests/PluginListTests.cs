@@ -1,6 +1,5 @@
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Domain;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Services;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Cms;
 using Nop.Services.Configuration;
@@ -19,15 +18,6 @@ public class PluginListTests
 
     public PluginListTests(HostFixture host) => _host = host;
 
-    private bool TableExists()
-    {
-        using var connection = new SqliteConnection($"Data Source={_host.DatabasePath}");
-        connection.Open();
-        var command = connection.CreateCommand();
-        command.CommandText = $"SELECT count(*) FROM sqlite_master WHERE name = '{AutomaticRelatedProductsDefaults.RelatedProductItemTable}'";
-        return (long)command.ExecuteScalar() == 1;
-    }
-
     private Task PostAsync(string action) => _host.Client().PostAsync("/Admin/Plugin/" + action,
         new FormUrlEncodedContent(new Dictionary<string, string> { ["systemName"] = PluginLog.SystemName }));
 
@@ -41,7 +31,7 @@ public class PluginListTests
         });
 
         await PostAsync("Uninstall");
-        Assert.False(TableExists());
+        Assert.False(_host.ItemTableExists());
         await _host.InScopeAsync(async s =>
         {
             Assert.Equal(PluginLog.SystemName3, await s.GetRequiredService<ILocalizationService>().GetResourceAsync(PluginLog.SystemName3));
@@ -51,7 +41,7 @@ public class PluginListTests
         });
 
         await PostAsync("Install");
-        Assert.True(TableExists());
+        Assert.True(_host.ItemTableExists());
         await _host.InScopeAsync(async s =>
         {
             Assert.Empty(await s.GetRequiredService<IRelatedProductsService>().GetRelatedProductItemsAsync());

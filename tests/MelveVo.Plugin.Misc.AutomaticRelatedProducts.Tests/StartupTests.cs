@@ -3,7 +3,6 @@ using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Factories.Admin;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Logger;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models.Admin;
 using MelveVo.Plugin.Misc.AutomaticRelatedProducts.Services;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Events;
@@ -44,14 +43,7 @@ public class StartupTests
     [Fact]
     public async Task InstallCreatesTableSavesDefaultsAndActivatesWidget()
     {
-        using (var connection = new SqliteConnection($"Data Source={_host.DatabasePath}"))
-        {
-            connection.Open();
-            var command = connection.CreateCommand();
-            command.CommandText = "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = $name";
-            command.Parameters.AddWithValue("$name", AutomaticRelatedProductsDefaults.RelatedProductItemTable);
-            Assert.Equal(1L, command.ExecuteScalar());
-        }
+        Assert.True(_host.ItemTableExists());
 
         await _host.InScopeAsync(async services =>
         {
