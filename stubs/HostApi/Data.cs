@@ -42,6 +42,13 @@ namespace Nop.Data
         public List<Customer> Customers { get; set; } = new();
         public List<CustomerRole> CustomerRoles { get; set; } = new();
 
+        /// <summary>Whether a date (now, when none is given) falls between an entity's start and end dates, where it has them.</summary>
+        public static bool IsWithinDates(DateTime? startDateUtc, DateTime? endDateUtc, DateTime? dateTime = null)
+        {
+            var now = dateTime ?? DateTime.UtcNow;
+            return (startDateUtc ?? now) <= now && (endDateUtc ?? now) >= now;
+        }
+
         public static StoreData Load(string path) => Newtonsoft.Json.JsonConvert.DeserializeObject<StoreData>(File.ReadAllText(path));
     }
 

@@ -502,10 +502,7 @@ namespace Nop.Services.Blogs
         public Task<BlogPost> GetBlogPostByIdAsync(int blogPostId) => Task.FromResult(_data.BlogPosts.FirstOrDefault(b => b.Id == blogPostId));
 
         public bool BlogPostIsAvailable(BlogPost blogPost, DateTime? dateTime = null)
-        {
-            var now = dateTime ?? DateTime.UtcNow;
-            return (blogPost.StartDateUtc ?? now) <= now && (blogPost.EndDateUtc ?? now) >= now;
-        }
+            => StoreData.IsWithinDates(blogPost.StartDateUtc, blogPost.EndDateUtc, dateTime);
     }
 }
 
@@ -526,10 +523,7 @@ namespace Nop.Services.News
         public Task<NewsItem> GetNewsByIdAsync(int newsId) => Task.FromResult(_data.NewsItems.FirstOrDefault(n => n.Id == newsId));
 
         public bool IsNewsAvailable(NewsItem newsItem, DateTime? dateTime = null)
-        {
-            var now = dateTime ?? DateTime.UtcNow;
-            return (newsItem.StartDateUtc ?? now) <= now && (newsItem.EndDateUtc ?? now) >= now;
-        }
+            => StoreData.IsWithinDates(newsItem.StartDateUtc, newsItem.EndDateUtc, dateTime);
     }
 }
 
