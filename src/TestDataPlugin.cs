@@ -634,7 +634,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                 const int normalTimeout = 5;
                 const int adminTimeout = 15;
 
-                string serialnumber = await _settingService.GetSettingByKeyAsync(PluginLog.SystemName3, "");
+                string serialnumber = await _settingService.GetSettingByKeyAsync($"{nameof(RelatedProductsSettings)}.{nameof(RelatedProductsSettings.SerialNumber)}", "");
                 _debug.AppendLine($"Serial number from settings: {serialnumber}");
                 if (string.IsNullOrWhiteSpace(serialnumber))
                 {

@@ -72,6 +72,21 @@ public class SettingsTests
     }
 
     [Fact]
+    public async Task SavedSerialNumberReachesTheCheckAndKeepsTheTrialStart()
+    {
+        var start = DateTime.UtcNow.AddDays(-10);
+        await _host.SetTrialStartAsync(start);
+        var page = await SaveAsync(_host.Client(), ("SerialNumber", "$S00000000$S"));
+        Assert.Contains($"<span id=\"license-status\">{LicenseStatus.BadSerialNumber}</span>", page);
+        Assert.Contains("The serial number is incorrect.", page);
+        Assert.Contains($"<span id=\"trial-end\">{start.AddDays(30):d}</span>", page);
+
+        page = await SaveAsync(_host.Client());
+        Assert.Contains($"<span id=\"license-status\">{LicenseStatus.Unregistered}</span>", page);
+        await _host.SetTrialStartAsync(DateTime.UtcNow);
+    }
+
+    [Fact]
     public async Task RenewTrialIsRefusedByTheLicenceServer()
     {
         var page = await (await _host.Client().GetAsync("/Admin/RelatedProductsSettings/ExtendTrial")).Content.ReadAsStringAsync();
