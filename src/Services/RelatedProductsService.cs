@@ -89,11 +89,11 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Services
                 return new List<Product>();
 
             var productIds = await _relatedProductItemRepository.Table
-                .Where(srp => srp.EntityGroupId == (int)entityGroup && srp.EntityId == entityId).OrderBy(p => p.DisplayOrder).Select(p => p.ProductId).Distinct().ToListAsync();
+                .Where(srp => srp.EntityGroupId == (int)entityGroup && srp.EntityId == entityId).OrderBy(p => p.DisplayOrder).Select(p => p.ProductId).ToListAsync();
             if (!productIds.Any())
                 return new List<Product>();
 
-            return await _productService.GetProductsByIdsAsync(productIds.ToArray());
+            return await _productService.GetProductsByIdsAsync(productIds.Distinct().ToArray());
         }
         
     }

@@ -51,6 +51,19 @@ public class PublicWidgetTests
     }
 
     [Fact]
+    public async Task BlogPostPageListsProductsInDisplayOrderAndTheLimitKeepsTheFirst()
+    {
+        await _host.ResetItemsAsync((EntityGroupEnum.Blog, 2, 1, 9), (EntityGroupEnum.Blog, 2, 2, 0), (EntityGroupEnum.Blog, 2, 3, -5));
+        async Task<string[]> NamesAsync() => System.Text.RegularExpressions.Regex.Matches(await _host.Client().GetStringAsync("/blogpost/2"),
+            "<a href=\"/product/\\d+\">([^<]*)</a>").Select(m => m.Groups[1].Value).ToArray();
+
+        await ConfigureAsync(productsPerPage: 3);
+        Assert.Equal(new[] { "Lenovo Thinkpad Carbon Laptop", "HP Spectre XT Pro", "Apple MacBook Pro" }, await NamesAsync());
+        await ConfigureAsync(productsPerPage: 2);
+        Assert.Equal(new[] { "Lenovo Thinkpad Carbon Laptop", "HP Spectre XT Pro" }, await NamesAsync());
+    }
+
+    [Fact]
     public async Task CategoryPageShowsNoMoreProductsThanThePerPageLimit()
     {
         await _host.ResetItemsAsync((EntityGroupEnum.ProductCategory, 1, 2, 0), (EntityGroupEnum.ProductCategory, 1, 3, 1));
