@@ -32,6 +32,7 @@ public class PluginListTests
 
         await PostAsync("Uninstall");
         Assert.False(_host.ItemTableExists());
+        Assert.DoesNotContain(">Configure</a>", await _host.Client().GetStringAsync("/Admin/Plugin/List"));
         await _host.InScopeAsync(async s =>
         {
             Assert.Equal(PluginLog.SystemName3, await s.GetRequiredService<ILocalizationService>().GetResourceAsync(PluginLog.SystemName3));
@@ -85,8 +86,11 @@ public class PluginListTests
             await plugin.ManageSiteMapAsync(root);
             await plugin.ManageSiteMapAsync(root);
             Assert.Single(root.ChildNodes);
-            Assert.EndsWith("Admin/RelatedProductsSettings/Configure", plugin.GetConfigurationPageUrl());
             return true;
         });
+
+        var configure = System.Text.RegularExpressions.Regex.Match(await client.GetStringAsync("/Admin/Plugin/List"), "<a href=\"([^\"]*)\">Configure</a>").Groups[1].Value;
+        Assert.EndsWith("/Admin/RelatedProductsSettings/Configure", configure);
+        Assert.Contains("settings", await client.GetStringAsync(configure));
     }
 }

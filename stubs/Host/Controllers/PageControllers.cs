@@ -81,9 +81,12 @@ namespace Host.Controllers.Admin
 
         public async Task<IActionResult> List()
         {
-            var rows = new List<(PluginDescriptor, string)>();
+            var rows = new List<(PluginDescriptor, string, string)>();
             foreach (var descriptor in _pluginService.Descriptors)
-                rows.Add((descriptor, await _pluginService.GetInstalledVersionAsync(descriptor)));
+            {
+                var installed = await _pluginService.GetInstalledVersionAsync(descriptor);
+                rows.Add((descriptor, installed, installed == null ? null : _pluginService.GetInstance(descriptor).GetConfigurationPageUrl()));
+            }
             return View("~/Views/Admin/PluginList.cshtml", rows);
         }
 
