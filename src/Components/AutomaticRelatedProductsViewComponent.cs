@@ -112,11 +112,11 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
             if (
                 !(controller.Equals("Product", StringComparison.InvariantCultureIgnoreCase) && action.Equals("ProductDetails", StringComparison.InvariantCultureIgnoreCase))
                 &&
-                !(controller.Equals("Category", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Category", StringComparison.InvariantCultureIgnoreCase))
+                !(controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Category", StringComparison.InvariantCultureIgnoreCase))
                 &&
-                !(controller.Equals("Manufacturer", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Manufacturer", StringComparison.InvariantCultureIgnoreCase))
+                !(controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Manufacturer", StringComparison.InvariantCultureIgnoreCase))
                 &&
-                !(controller.Equals("Vendor", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Vendor", StringComparison.InvariantCultureIgnoreCase))
+                !(controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) && action.Equals("Vendor", StringComparison.InvariantCultureIgnoreCase))
                 &&
                 !(controller.Equals("Blog", StringComparison.InvariantCultureIgnoreCase) && action.Equals("BlogPost", StringComparison.InvariantCultureIgnoreCase))
             )
@@ -174,7 +174,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
 
 
             //related categories
-            if (controller.Equals("Category", StringComparison.InvariantCultureIgnoreCase) &&
+            if (controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) &&
                 action.Equals("Category", StringComparison.InvariantCultureIgnoreCase))
             {
                 if (entityId == 0 && routeData.Values.ContainsKey("categoryId"))
@@ -184,7 +184,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
             }
 
             //related manufacturers
-            if (controller.Equals("Manufacturer", StringComparison.InvariantCultureIgnoreCase) &&
+            if (controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) &&
                action.Equals("Manufacturer", StringComparison.InvariantCultureIgnoreCase))
             {
                 if (entityId == 0 && routeData.Values.ContainsKey("manufacturerId"))
@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
             }
 
             //related vendors
-            if (controller.Equals("Vendor", StringComparison.InvariantCultureIgnoreCase) &&
+            if (controller.Equals("Catalog", StringComparison.InvariantCultureIgnoreCase) &&
                 action.Equals("Vendor", StringComparison.InvariantCultureIgnoreCase))
             {
                 if (entityId == 0 && routeData.Values.ContainsKey("vendorId"))

@@ -193,15 +193,15 @@ namespace Nop.Web.Infrastructure
 {
     public static class RouteProvider
     {
-        /// <summary>Admin pages as {area}/{controller}/{action}; public pages by entity.</summary>
+        /// <summary>Admin pages as {area}/{controller}/{action}; public pages by entity (category, manufacturer and vendor through the catalog).</summary>
         public static void RegisterRoutes(IEndpointRouteBuilder endpoints)
         {
             endpoints.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             endpoints.MapControllerRoute("Product", "product/{productId:int}", new { controller = "Product", action = "ProductDetails" });
             endpoints.MapControllerRoute("BlogPost", "blogpost/{blogPostId:int}", new { controller = "Blog", action = "BlogPost" });
-            endpoints.MapControllerRoute("Category", "category/{categoryId:int}", new { controller = "Category", action = "Category" });
-            endpoints.MapControllerRoute("Manufacturer", "manufacturer/{manufacturerId:int}", new { controller = "Manufacturer", action = "Manufacturer" });
-            endpoints.MapControllerRoute("Vendor", "vendor/{vendorId:int}", new { controller = "Vendor", action = "Vendor" });
+            endpoints.MapControllerRoute("Category", "category/{categoryId:int}", new { controller = "Catalog", action = "Category" });
+            endpoints.MapControllerRoute("Manufacturer", "manufacturer/{manufacturerId:int}", new { controller = "Catalog", action = "Manufacturer" });
+            endpoints.MapControllerRoute("Vendor", "vendor/{vendorId:int}", new { controller = "Catalog", action = "Vendor" });
             endpoints.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }
     }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J12 to J14: the public widget on product, blog post and category pages, and its cache.</summary>
+/// <summary>J12 to J14: the public widget on product, blog post, category, manufacturer and vendor pages, and its cache.</summary>
 [Collection("host")]
 public class PublicWidgetTests
 {
@@ -21,7 +21,7 @@ public class PublicWidgetTests
             ["DisplayBlogPosts"] = "true", ["ProductPageBlogsPerPage"] = "4", ["WidgetZoneForProductDetailsPageBlogPosts"] = "productdetails_bottom",
             ["save"] = ""
         };
-        var zones = new[] { "blogpost_page_bottom", "categorydetails_bottom" }.Select(z => KeyValuePair.Create("CheckedWidgetZones", z));
+        var zones = new[] { "blogpost_page_bottom", "categorydetails_bottom", "manufacturerdetails_bottom", "vendordetails_bottom" }.Select(z => KeyValuePair.Create("CheckedWidgetZones", z));
         await _host.Client().PostAsync("/Admin/RelatedProductsSettings/Configure", new FormUrlEncodedContent(fields.Concat(zones)));
     }
 
@@ -64,13 +64,16 @@ public class PublicWidgetTests
     }
 
     [Fact]
-    public async Task CategoryPageShowsNoMoreProductsThanThePerPageLimit()
+    public async Task CatalogPagesShowTheirProductsAndNoMoreThanThePerPageLimit()
     {
-        await _host.ResetItemsAsync((EntityGroupEnum.ProductCategory, 1, 2, 0), (EntityGroupEnum.ProductCategory, 1, 3, 1));
+        await _host.ResetItemsAsync((EntityGroupEnum.ProductCategory, 1, 2, 0), (EntityGroupEnum.ProductCategory, 1, 3, 1),
+            (EntityGroupEnum.Manufacturer, 1, 2, 0), (EntityGroupEnum.Vendor, 1, 3, 0));
         await ConfigureAsync();
         var page = await _host.Client().GetStringAsync("/category/1");
         Assert.Contains("HP Spectre XT Pro", page);
         Assert.Contains("Lenovo Thinkpad Carbon Laptop", page);
+        Assert.Contains("HP Spectre XT Pro", await _host.Client().GetStringAsync("/manufacturer/1"));
+        Assert.Contains("Lenovo Thinkpad Carbon Laptop", await _host.Client().GetStringAsync("/vendor/1"));
 
         await ConfigureAsync(productsPerPage: 1);
         page = await _host.Client().GetStringAsync("/category/1");

@@ -38,20 +38,14 @@ namespace Host.Controllers
             ? Page(post.Title, post.Id, PublicWidgetZones.BlogPostPageBottom) : NotFound();
     }
 
-    public class CategoryController : PageController
+    public class CatalogController : PageController
     {
         public IActionResult Category(int categoryId) => Data.Categories.FirstOrDefault(c => c.Id == categoryId) is { } category
             ? Page(category.Name, category.Id, PublicWidgetZones.CategoryDetailsBottom) : NotFound();
-    }
 
-    public class ManufacturerController : PageController
-    {
         public IActionResult Manufacturer(int manufacturerId) => Data.Manufacturers.FirstOrDefault(m => m.Id == manufacturerId) is { } manufacturer
             ? Page(manufacturer.Name, manufacturer.Id, PublicWidgetZones.ManufacturerDetailsBottom) : NotFound();
-    }
 
-    public class VendorController : PageController
-    {
         public IActionResult Vendor(int vendorId) => Data.Vendors.FirstOrDefault(v => v.Id == vendorId) is { } vendor
             ? Page(vendor.Name, vendor.Id, PublicWidgetZones.VendorDetailsBottom) : NotFound();
     }
