@@ -275,6 +275,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
 
                 //recheck App license Key
                 _vsn.RefreshRegister();
+
+                SuccessNotification(_localizationService.GetResource("Admin.Plugins.Saved"), true);
             }
             else
             {
@@ -286,8 +288,6 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
                     }
                 }
             }
-
-            SuccessNotification(_localizationService.GetResource("Admin.Plugins.Saved"), true);
 
             return Configure();
         }

@@ -20,7 +20,7 @@ public class SettingsTests
         _host.InScopeAsync(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<RelatedProductsSettings>());
 
     [Fact]
-    public async Task ConfigureShowsAndSavesSettingsWithNegativeCountsAsZero()
+    public async Task ConfigureShowsAndSavesSettingsWithNegativeCountsAsZeroAndKeepsThemOnInvalidInput()
     {
         var client = _host.Client();
         await _host.SetSettingAsync(nameof(RelatedProductsSettings.ProductPageNewsPerPage), -5);
@@ -36,6 +36,11 @@ public class SettingsTests
         Assert.Equal("blogpost_page_bottom,categorydetails_bottom,", settings.WidgetZones);
         Assert.Contains("The settings have been saved.", page);
         Assert.Contains("value=\"categorydetails_bottom\" checked=\"checked\"", page);
+
+        page = await SaveAsync(client, ("BlogPageProductsPerPage", "four"), ("ProductPageNewsPerPage", "3"));
+        Assert.Contains("The value &#x27;four&#x27; is not valid for Products per page.", page);
+        Assert.DoesNotContain("The settings have been saved.", page);
+        Assert.Equal(2, (await LoadAsync()).ProductPageNewsPerPage);
     }
 
     [Fact]

@@ -209,6 +209,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 
 				await EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefixAsync("MelveVo.AutomaticRelatedProducts");
 				await _vsn.RefreshRegisterAsync();
+
+				SuccessMessage(await _localizationService.GetResourceAsync("MelveVo.AutomaticRelatedProducts.Message.SettingsSaved"));
 			}
 			else
 			{
@@ -217,7 +219,6 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 						ErrorMessage(error.ErrorMessage);
 			}
 
-			SuccessMessage(await _localizationService.GetResourceAsync("MelveVo.AutomaticRelatedProducts.Message.SettingsSaved"));
 			return await Configure();
 		}
 
