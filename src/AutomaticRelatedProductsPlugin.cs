@@ -192,8 +192,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                 ProductPageBlogsPerPage = 4,
                 ProductPageNewsPerPage = 4,
                 WidgetZones = PublicWidgetZones.ProductDetailsBlock,
-                WidgetZoneProductDetailsPageForNews = PublicWidgetZones.TopicDetailsTopics,
-                WidgetZoneForProductDetailsPageBlogPosts = PublicWidgetZones.TopicDetailsTopics,
+                WidgetZoneProductDetailsPageForNews = PublicWidgetZones.ProductDetailsBottom,
+                WidgetZoneForProductDetailsPageBlogPosts = PublicWidgetZones.ProductDetailsBottom,
                 Version = 107
             });
 

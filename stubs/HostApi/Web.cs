@@ -27,7 +27,6 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string ProductDetailsBlock => "productdetails_block";
-        public static string TopicDetailsTopics => "topicdetails_topics";
         public static string ProductDetailsTop => "productdetails_top";
         public static string ProductDetailsBottom => "productdetails_bottom";
         public static string BlogPostPageBottom => "blogpost_page_bottom";
