@@ -58,7 +58,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                         if (product != null)
                         {
                             tabName = localizationService.GetResource("Product");
-                            entityId = string.Format("{{\"EntityGroupId\":1,\"EntityId\":{0}}}", product.Id);
+                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", (int)Domain.EntityGroupEnum.Product, product.Id);
                         }
                     }
 
@@ -104,17 +104,18 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                     }
 
                     var tabText = "AutomaticRelatedProducts";
-                    var jsLink = string.Format("<script type=\"text/javascript\">Loadrelatedproducts({0}, '{1}');</script>", tabText, entityId, tabName);
+                    var jsLink = string.Format("<script type=\"text/javascript\">Loadrelatedproducts('{0}', '{1}', '{2}');</script>", tabText, entityId, tabName);
                     var htmlBlock = string.Format("<div class=\"card-body\" id=\"relatedpoo\">{0}</div>", tabText);
 
-                    var stringBuilder = new System.Text.StringBuilder();
-                    stringBuilder.AppendLine(@"@if (MelveVo.Plugin.Misc.AutomaticRelatedProducts.Logger.AuthenticationCore.IsAdmin()) {");
-                    stringBuilder.AppendLine(string.Concat("<nop-tab title=\"", tabStripName, "\">@await Html.PartialAsync(\"~/Plugins/MelveVo.AutomaticRelatedProducts/Areas/Admin/Views/RelatedProduct/AutomaticRelatedProducts.cshtml\", new RelatedProductItemModel.AddProductModel(){EntityGroupId = ", jsLink, "}); </nop-tab>"));
-                    stringBuilder.AppendLine(string.Concat("<nop-tab title=\"", tabStripName, "\">@await Html.PartialAsync(\"~/Plugins/MelveVo.AutomaticRelatedProducts/Areas/Admin/Views/RelatedProduct/Configure.cshtml\", new RelatedProductListModel(){", htmlBlock, "}); </nop-tab>"));
-                    stringBuilder.AppendLine(string.Concat("<nop-tab title=\"", tabStripName, "\"><nop-label asp-for=\"", tabText, "\" /></nop-tab>"));
-                    stringBuilder.AppendLine($"}}");
+                    if (!AuthenticationCore.IsAdmin())
+                    {
+                        return;
+                    }
 
-                    eventMessage.BlocksToRender.Add(new HtmlString(stringBuilder.ToString()));
+                    eventMessage.BlocksToRender.Add(helper.Partial("~/Plugins/MelveVo.AutomaticRelatedProducts/Areas/Admin/Views/RelatedProduct/AutomaticRelatedProducts.cshtml", new RelatedProductItemModel.AddProductModel()));
+                    eventMessage.BlocksToRender.Add(helper.Partial("~/Plugins/MelveVo.AutomaticRelatedProducts/Areas/Admin/Views/RelatedProduct/Configure.cshtml", new RelatedProductListModel()));
+                    eventMessage.BlocksToRender.Add(new HtmlString(htmlBlock + jsLink));
+                    eventMessage.BlocksToRender.Add(helper.Label(tabText));
                 }
             }
         }

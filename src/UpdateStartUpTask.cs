@@ -28,9 +28,9 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
             if (settings.Version < 104)
             {
                 settings.Version = 104;
-                _settingService.SaveSetting(settings);
-
                 _relatedProductsObjectContext.UpdateInstallationScript(settings.Version);
+
+                _settingService.SaveSetting(settings);
             }
         }
 

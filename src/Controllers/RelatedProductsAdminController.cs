@@ -148,7 +148,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
                 if (newsItem != null)
                 {
                     model.EntityName = newsItem.Title;
-                    model.EntityUrl = Url.Content(string.Format("/n{0}", model.EntityId));
+                    model.EntityUrl = Url.Content(string.Format("/n/{0}", model.EntityId));
                 }
             }
             else

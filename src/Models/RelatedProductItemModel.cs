@@ -8,7 +8,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models
 {
-    public class RelatedProductItemModel : BaseNopEntityModel
+    public record RelatedProductItemModel : BaseNopEntityModel
     {
         public int EntityGroupId { get; set; }
         [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.AutomaticRelatedProducts.RelatedProductItem.Fields.EntityGroup")]
@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models
         [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.AutomaticRelatedProducts.RelatedProductItem.Fields.Published")]
         public Boolean Published { get; set; }
 
-        public class AddProductModel : BaseNopModel
+        public record AddProductModel : BaseNopModel
         {
             public AddProductModel()
             {

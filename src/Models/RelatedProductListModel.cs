@@ -8,7 +8,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models
 {
-    public class RelatedProductListModel : BaseNopModel
+    public record RelatedProductListModel : BaseNopModel
     {
         public RelatedProductListModel()
         {

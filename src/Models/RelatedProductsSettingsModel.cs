@@ -4,7 +4,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models
 {
-    public class RelatedProductsSettingsModel : BaseNopModel, ISettingsModel
+    public record RelatedProductsSettingsModel : BaseNopModel, ISettingsModel
     {
         public RelatedProductsSettingsModel()
         {

@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Models
 {
-    public class TabContentModel : BaseNopModel
+    public record TabContentModel : BaseNopModel
     {
         public int EntityGroupId { get; set; }
         public int EntityId { get; set; }
