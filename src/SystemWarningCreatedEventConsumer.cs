@@ -6,15 +6,15 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
 {
     public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedEvent>
     {
-        private readonly TestDataPlugin _pluginPluginDataPlugin;
+        private readonly TestDataPlugin _testDataPlugin;
 
-        public SystemWarningCreatedEventConsumer(TestDataPlugin pluginDataPlugin)
+        public SystemWarningCreatedEventConsumer(TestDataPlugin testDataPlugin)
         {
-            _pluginPluginDataPlugin = pluginDataPlugin;
+            _testDataPlugin = testDataPlugin;
         }
         public async Task HandleEventAsync(SystemWarningCreatedEvent eventMessage)
         {
-            string message = await _pluginPluginDataPlugin.GetMessageAboutLicenceAsync();
+            string message = await _testDataPlugin.GetMessageAboutLicenceAsync();
             if (string.IsNullOrEmpty(message))
                 return;
             eventMessage.SystemWarnings.Add(new SystemWarningModel() { Level = SystemWarningLevel.Warning, Text = PluginLog.SystemName + " - Software licence is OK. " + message, DontEncode = true });
