@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Services
             _eventPublisher = eventPublisher;
         }
 
-        public virtual async Task<IPagedList<RelatedProductItem>> GetRelatedProductItemsAsync(int entityGroupId = 0, int entityId = 0, int produdctId = 0, int pageIndex = 0, int pageSize = int.MaxValue - 1)
+        public virtual async Task<IPagedList<RelatedProductItem>> GetRelatedProductItemsAsync(int entityGroupId = 0, int entityId = 0, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue - 1)
         {
             return await _relatedProductItemRepository.GetAllPagedAsync(query =>
             {
@@ -37,8 +37,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Services
                 if (entityId != 0)
                     query = query.Where(c => c.EntityId == entityId);
 
-                if (produdctId != 0)
-                    query = query.Where(c => c.ProductId == produdctId);
+                if (productId != 0)
+                    query = query.Where(c => c.ProductId == productId);
 
 
                 return query.OrderBy(r => r.Id);
