@@ -31,7 +31,7 @@ public class AutomaticRelatedProductsAdminViewComponent : NopViewComponent
     private readonly IWorkContext _workContext;
     private readonly RelatedProductsSettings _relatedProductsSettings;
     private readonly bool _showDebugInfo;
-    private readonly ZENDATRALogger _zendaTraLogger;
+    private readonly ZENDATRALogger _zendatraLogger;
 
     #endregion
 
@@ -50,14 +50,14 @@ public class AutomaticRelatedProductsAdminViewComponent : NopViewComponent
             _workContext = workContext;
             _relatedProductsSettings = relatedProductsSettings;
             _showDebugInfo = _relatedProductsSettings.showDebugInfo;
-            _zendaTraLogger = zendatraLogger;
+            _zendatraLogger = zendatraLogger;
     }
 	#endregion
 
 	private async Task LogDebugMessageAsync(string message)
 	{
 		if (_showDebugInfo)
-			await _zendaTraLogger.LogMessageAsync(message);
+			await _zendatraLogger.LogMessageAsync(message);
 	}
 
 	private string GetViewPath(string targetFile)
