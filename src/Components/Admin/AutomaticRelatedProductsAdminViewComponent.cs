@@ -103,12 +103,12 @@ public class AutomaticRelatedProductsAdminViewComponent : NopViewComponent
             if (!(additionalData is BlogPostModel blogPostModel))
                 return Content("");
 
-            var productId = blogPostModel.Id;
-            if (productId == 0)
+            var entityId = blogPostModel.Id;
+            if (entityId == 0)
                 return Content("");
 
             model.EntityGroupId = (int)EntityGroupEnum.Blog;
-            model.EntityId = productId;
+            model.EntityId = entityId;
             model.FormId = StringDecoder.Decode("", 58964);
             model.NameTab = await _localizationService.GetResourceAsync(StringDecoder.Decode("", 59389));
             model.UrlHelper = GetViewPath(StringDecoder.Decode("", 60855));
@@ -118,12 +118,12 @@ public class AutomaticRelatedProductsAdminViewComponent : NopViewComponent
             if (!(additionalData is NewsItemModel newsModel))
                 return Content("");
 
-            var productId = newsModel.Id;
-            if (productId == 0)
+            var entityId = newsModel.Id;
+            if (entityId == 0)
                 return Content("");
 
             model.EntityGroupId = (int)EntityGroupEnum.News;
-            model.EntityId = productId;
+            model.EntityId = entityId;
             model.FormId = StringDecoder.Decode("", 58579);
             model.NameTab = await _localizationService.GetResourceAsync(StringDecoder.Decode("", 59389));
             model.UrlHelper = GetViewPath(StringDecoder.Decode("", 60855));
@@ -133,12 +133,12 @@ public class AutomaticRelatedProductsAdminViewComponent : NopViewComponent
             if (!(additionalData is TopicModel topicModel))
                 return Content("");
 
-            var productId = topicModel.Id;
-            if (productId == 0)
+            var entityId = topicModel.Id;
+            if (entityId == 0)
                 return Content("");
 
             model.EntityGroupId = (int)EntityGroupEnum.Topic;
-            model.EntityId = productId;
+            model.EntityId = entityId;
             model.FormId = StringDecoder.Decode("", 58586);
             model.NameTab = await _localizationService.GetResourceAsync(StringDecoder.Decode("", 59389));
             model.UrlHelper = GetViewPath(StringDecoder.Decode("", 60855));
