@@ -244,7 +244,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
                         //show news posts on the product page
                         if ((_relatedProductsSettings.WidgetZoneProductDetailsPageForNews ?? "").Contains(widgetZone))
                         {
-                            var newsItemIds = await _relatedProductsService.GetRelatedProductItemsAsync(2, 0, productId, 0, _relatedProductsSettings.ProductPageNewsPerPage);
+                            var newsItemIds = await _relatedProductsService.GetRelatedProductItemsAsync((int)EntityGroupEnum.News, 0, productId, 0, _relatedProductsSettings.ProductPageNewsPerPage);
 
                             foreach (var newsItemId in newsItemIds)
                             {
@@ -269,7 +269,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
                         //show blog posts on the product page
                         if ((_relatedProductsSettings.WidgetZoneForProductDetailsPageBlogPosts ?? "").Contains(widgetZone))
                         {
-                            var blogPostIds = await _relatedProductsService.GetRelatedProductItemsAsync(1, 0, productId, 0, _relatedProductsSettings.ProductPageBlogsPerPage);
+                            var blogPostIds = await _relatedProductsService.GetRelatedProductItemsAsync((int)EntityGroupEnum.Blog, 0, productId, 0, _relatedProductsSettings.ProductPageBlogsPerPage);
 
                             foreach (var blogPostItem in blogPostIds)
                             {
