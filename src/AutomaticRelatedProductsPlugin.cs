@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                 WidgetZones = PublicWidgetZones.ProductDetailsBlock,
                 WidgetZoneProductDetailsPageForNews = PublicWidgetZones.ProductDetailsBottom,
                 WidgetZoneForProductDetailsPageBlogPosts = PublicWidgetZones.ProductDetailsBottom,
-                Version = 107
+                Version = PluginLog.ReleaseVersion
             });
 
             var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
@@ -235,9 +235,9 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
             var settingService = EngineContext.Current.Resolve<ISettingService>();
             var _settings = EngineContext.Current.Resolve<RelatedProductsSettings>();
 
-            if (_settings.Version < 107)
+            if (_settings.Version < PluginLog.ReleaseVersion)
             {
-                _settings.Version = 107;
+                _settings.Version = PluginLog.ReleaseVersion;
                 await settingService.SaveSettingAsync(_settings);
             }
         }
