@@ -67,10 +67,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                         var blogPost = eventMessage.Helper.ViewData.Model as BlogPostModel;
                         if (blogPost != null)
                         {
-                            var EntityGroupId = 1;
-                            var EntityId = blogPost.Id;
                             tabName = localizationService.GetResource("BlogPost");
-                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", EntityGroupId, EntityId);
+                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", (int)Domain.EntityGroupEnum.Blog, blogPost.Id);
                         }
                     }
 
@@ -79,10 +77,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                         var newsItem = eventMessage.Helper.ViewData.Model as NewsItemModel;
                         if (newsItem != null)
                         {
-                            var EntityGroupId = 2;
-                            var EntityId = newsItem.Id;
                             tabName = localizationService.GetResource("BlogPost");
-                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", EntityGroupId, EntityId);
+                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", (int)Domain.EntityGroupEnum.News, newsItem.Id);
                         }
                     }
 
@@ -91,10 +87,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
                         var topic = eventMessage.Helper.ViewData.Model as TopicModel;
                         if (topic != null)
                         {
-                            var EntityGroupId = 3;
-                            var EntityId = topic.Id;
                             tabName = localizationService.GetResource("BlogPost");
-                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", EntityGroupId, EntityId);
+                            entityId = string.Format("{{\"EntityGroupId\":{0},\"EntityId\":{1}}}", (int)Domain.EntityGroupEnum.Topic, topic.Id);
                         }
                     }
 
