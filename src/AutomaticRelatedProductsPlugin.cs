@@ -233,12 +233,12 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
         public override async Task UpdateAsync(string currentVersion, string targetVersion)
         {
             var settingService = EngineContext.Current.Resolve<ISettingService>();
-            var _settings = EngineContext.Current.Resolve<RelatedProductsSettings>();
+            var settings = EngineContext.Current.Resolve<RelatedProductsSettings>();
 
-            if (_settings.Version < PluginLog.ReleaseVersion)
+            if (settings.Version < PluginLog.ReleaseVersion)
             {
-                _settings.Version = PluginLog.ReleaseVersion;
-                await settingService.SaveSettingAsync(_settings);
+                settings.Version = PluginLog.ReleaseVersion;
+                await settingService.SaveSettingAsync(settings);
             }
         }
 

@@ -301,8 +301,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Components
                 }
                 else
                 {
-                    var path_ = await ResolveViewPathHelper.GetThemesPathAsync("/Product.cs");
-                    return View(path_, model);
+                    return View(await ResolveViewPathHelper.GetThemesPathAsync("/Product.cs"), model);
                 }
             }
             #endregion

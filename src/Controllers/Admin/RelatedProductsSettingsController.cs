@@ -93,10 +93,10 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 			}
 			catch (Exception ex)
 			{
-				var ilogger = EngineContext.Current.Resolve<ILogger>();
-				if (ilogger != null)
+				var logger = EngineContext.Current.Resolve<ILogger>();
+				if (logger != null)
 				{
-					await ilogger.ErrorAsync(ex.Message, ex, null);
+					await logger.ErrorAsync(ex.Message, ex, null);
 				}
 			}
 
@@ -276,7 +276,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 
 		private async Task LogMessageAsync(string message)
 		{
-			if (_showDebugInfo == true)
+			if (_showDebugInfo)
 			{
 				await _zendatraLogger.LogMessageAsync(message);
 			}
