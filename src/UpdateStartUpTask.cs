@@ -22,15 +22,15 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts
             }
 
             var settings = EngineContext.Current.Resolve<RelatedProductsSettings>();
-            var _settingService = EngineContext.Current.Resolve<ISettingService>();
-            var _relatedProductsObjectContext = EngineContext.Current.Resolve<RelatedProductsObjectContext>();
+            var settingService = EngineContext.Current.Resolve<ISettingService>();
+            var relatedProductsObjectContext = EngineContext.Current.Resolve<RelatedProductsObjectContext>();
 
             if (settings.Version < 104)
             {
                 settings.Version = 104;
-                _relatedProductsObjectContext.UpdateInstallationScript(settings.Version);
+                relatedProductsObjectContext.UpdateInstallationScript(settings.Version);
 
-                _settingService.SaveSetting(settings);
+                settingService.SaveSetting(settings);
             }
         }
 

@@ -425,7 +425,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
             if (!CheckAccess())
                 return AccessDeniedKendoGridJson();
 
-            if (debugMode) DebugMessage(string.Format($"entityGroupId: {entityGroupId}, entityId: {entityId}"));
+            if (debugMode) DebugMessage($"entityGroupId: {entityGroupId}, entityId: {entityId}");
 
             var relatedProductItems = _relatedProductsService.GetRelatedProductItems(
                 entityGroupId,
@@ -465,7 +465,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
             if (!CheckAccess())
                 return AccessDeniedKendoGridJson();
 
-            if (debugMode) DebugMessage(string.Format($"productId: {productId}"));
+            if (debugMode) DebugMessage($"productId: {productId}");
 
             var relatedProductItems = _relatedProductsService.GetRelatedProductItems(
                 productId: productId,

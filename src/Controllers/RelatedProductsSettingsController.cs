@@ -83,7 +83,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
 
         private IList<string> GetAvailableWidgetZones()
         {
-            IList<string> temp = new List<String>();                        //availableWidgetZones
+            IList<string> availableWidgetZones = new List<String>();
 
             var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             var file = fileProvider.MapPath("~/NopAdditionZones.xml");
@@ -98,7 +98,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
                         {
                             case XmlNodeType.Text: //Display the text in each element
 
-                                temp.Add(reader.Value);
+                                availableWidgetZones.Add(reader.Value);
                                 break;
 
                             case XmlNodeType.Element: //Get the attributes of the attribute
@@ -121,7 +121,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
                 }
             }
 
-            return temp;
+            return availableWidgetZones;
         }
 
         private string GetViewPath(string viewName)
@@ -311,12 +311,12 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers
                 return AccessDeniedView();
             }
 
-            var FilePath = _workerLogger.GetLogFilePath();
+            var filePath = _workerLogger.GetLogFilePath();
 
-            if (System.IO.File.Exists(FilePath))
+            if (System.IO.File.Exists(filePath))
             {
-                var bytes = System.IO.File.ReadAllBytes(FilePath);
-                return File(bytes, "text/plain", Path.GetFileName(FilePath));
+                var bytes = System.IO.File.ReadAllBytes(filePath);
+                return File(bytes, "text/plain", Path.GetFileName(filePath));
             }
 
             return RedirectToAction("Configure", "RelatedProductsSettings", new { showWorkerLogGetResult = "false" });
