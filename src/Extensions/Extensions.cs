@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Mvc.Rendering;
 
-namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Externtions
+namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Extensions
 {
     public static class Extensions
     {
