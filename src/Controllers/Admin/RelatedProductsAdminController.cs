@@ -182,8 +182,8 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
                 RelatedProductsDefaults.ActivityLog.DeleteRelatedProductItem,
                 string.Format(await _localizationService.GetResourceAsync(
                     RelatedProductsDefaults.Resource.ActivityLogDeleted), entityItem.Id), entityItem);
-            string updateMsg = await _localizationService.GetResourceAsync(RelatedProductsDefaults.Resource.RelatedProductItemDeleted);
-            SuccessNotification(updateMsg);
+            string deleteMsg = await _localizationService.GetResourceAsync(RelatedProductsDefaults.Resource.RelatedProductItemDeleted);
+            SuccessNotification(deleteMsg);
 
 
             return new NullJsonResult();
