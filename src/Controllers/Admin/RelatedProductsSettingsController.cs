@@ -110,7 +110,7 @@ namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Controllers.Admin
 
 		#endregion
 
-		#region routename Methods
+		#region Actions
 
 		public async Task<IActionResult> Configure()
 		{
