@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J10 and J11: the tab on the admin edit pages and the add-products popup.</summary>
+/// <summary>The tab on the admin edit pages and the add-products popup.</summary>
 [Collection("host")]
 public class AdminTabTests
 {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J9: the related products list, its filter, display order and delete.</summary>
+/// <summary>The related products list, its filter, display order and delete.</summary>
 [Collection("host")]
 public class ListTests
 {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J3 and J4: uninstall, install again, update, and the admin menu.</summary>
+/// <summary>Uninstall, install again, update, and the admin menu.</summary>
 [Collection("host")]
 public class PluginListTests
 {

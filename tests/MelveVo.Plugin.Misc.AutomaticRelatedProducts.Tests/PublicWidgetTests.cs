@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J12 to J14: the public widget on product, blog post, category, manufacturer and vendor pages, and its cache.</summary>
+/// <summary>The public widget on product, blog post, category, manufacturer and vendor pages, and its cache.</summary>
 [Collection("host")]
 public class PublicWidgetTests
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J5 to J8: the configuration page, the debug log, the licence and trial, the system warning.</summary>
+/// <summary>The configuration page, the debug log, the licence and trial, the system warning.</summary>
 [Collection("host")]
 public class SettingsTests
 {

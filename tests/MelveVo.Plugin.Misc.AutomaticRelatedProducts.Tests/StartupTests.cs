@@ -14,7 +14,7 @@ using Xunit;
 
 namespace MelveVo.Plugin.Misc.AutomaticRelatedProducts.Tests;
 
-/// <summary>J1 and J2: the host loads the plug-in and installs it.</summary>
+/// <summary>The host loads the plug-in and installs it.</summary>
 [Collection("host")]
 public class StartupTests
 {
